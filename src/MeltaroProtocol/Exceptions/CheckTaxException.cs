@@ -1,0 +1,14 @@
+using System;
+
+namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.Exceptions
+{
+    /// <summary>
+    /// Carries only a message that describes the tax check failure.
+    /// </summary>
+    internal class CheckTaxException : Exception
+    {
+        public CheckTaxException(string message) : base(message)
+        {
+        }
+    }
+}
