@@ -82,7 +82,6 @@ namespace Brarovo.Front.Api.MivoZo
             services.AddHostedService<PrintReceiptCopyButton>();
             services.AddHostedService<OrderManager>();
             services.AddHostedService<PrintFiscalChequeButton>();
-            services.AddHostedService<EfstaEsChequeTaskProcessor>();
             services.AddHostedService<PrinterActionsButton>();
             services.AddHostedService<PrintDocumentListButton>();
             services.AddHostedService<RoundingService>();

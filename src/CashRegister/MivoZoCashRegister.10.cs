@@ -11,7 +11,6 @@ using Brarovo.Front.Api.MivoZo.Extensions;
 using Brarovo.Front.Api.MivoZo.Resources;
 using Brarovo.Front.Api.MivoZo.Services.EFRServices;
 using Brarovo.Front.Api.MivoZo.Services.TransactionFactory;
-using Brarovo.Front.Api.Extensions;
 using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.MivoZo.CashRegister

@@ -1,5 +1,3 @@
-using Brarovo.Front.Api.Attributes;
-using Brarovo.Front.Api.Attributes.JetBrains;
 using Brarovo.Front.Api.Data.Device;
 using Brarovo.Front.Api.MivoZo.Extensions;
 

@@ -11,7 +11,6 @@ using Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO;
 using Brarovo.Front.Api.MivoZo.Extensions;
 using Brarovo.Front.Api.Data.Device.Results;
 using Brarovo.Front.Api.MivoZo.Resources;
-using Brarovo.Front.Api.Extensions;
 
 namespace Brarovo.Front.Api.MivoZo.CashRegister
 {

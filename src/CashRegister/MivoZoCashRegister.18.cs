@@ -37,9 +37,9 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             }
             catch (DeviceException)
             {
-                // The ErrorCode value is read after the null-conditional chain, so a completion
-                // without an error code throws here instead of rethrowing the original error.
-                if (drDtoCompletion?.TraC?.Result?.ErrorCode.Value == "#errEkasaClosedDayRequired")
+                // Only a day already open at the service is tolerated; a completion without that
+                // error code rethrows the original error.
+                if (drDtoCompletion?.TraC?.Result?.ErrorCodeStr == "#errEkasaClosedDayRequired")
                 {
                     PluginContext.Log.DebugWarn("Cash register already has opened day shift");
                 }

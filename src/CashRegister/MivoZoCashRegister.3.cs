@@ -17,7 +17,6 @@ using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.UI;
 using Brarovo.Front.Api.MivoZo.Resources;
 using Brarovo.Front.Api.Data.Security;
-using Brarovo.Front.Api.Extensions;
 
 namespace Brarovo.Front.Api.MivoZo.CashRegister
 {
@@ -118,7 +117,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
         private bool IsDuplicateOfLastTransaction(Transaction transaction)
         {
             var rawLastTransactions = APIService.LastTransactions();
-            var lastTransactions = rawLastTransactions.TryDeserialize<IEnumerable<Transaction>>(logError: true);
+            var lastTransactions = rawLastTransactions.TryDeserialize<IEnumerable<Transaction>>(logJson: true);
             var lastSimpleReceipt = lastTransactions?.FirstOrDefault()?.SimpleReceipt;
             return lastSimpleReceipt?.TransactionPoint == transaction.SimpleReceipt.TransactionPoint
                 && lastSimpleReceipt?.Payments?.Count > 0;

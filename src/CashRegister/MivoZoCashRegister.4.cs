@@ -52,7 +52,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
                 PluginContext.Log.DebugError($"There is no stored transaction to return payment of order #{chequeTask.OrderNumber} ({chequeTask.OrderId}).");
                 throw new DeviceException($"There is no stored transaction to return payment of order #{chequeTask.OrderNumber} ({chequeTask.OrderId}).");
             }
-            var transactionInfo = paymentTransactionEntity.TransactionInfo.TryDeserialize<TransactionInfo>(logError: true);
+            var transactionInfo = paymentTransactionEntity.TransactionInfo.TryDeserialize<TransactionInfo>(logJson: true);
             var trDto = TransactionFactory.CreateRefund(chequeTask, transactionInfo);
             var trDtoCompletion = APIService.Register(trDto);
             APIService.CheckError(trDtoCompletion.TraC.Result);

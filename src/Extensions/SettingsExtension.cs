@@ -33,7 +33,7 @@ namespace Brarovo.Front.Api.MivoZo.Extensions
         {
             // Falls back to the default BaseUrl setting when the device has no setting with that
             // name.
-            var setting = settings.GetCustomSetting(RegisterFactory.FRSettings.DefaultBaseUrl);
+            var setting = settings.GetCustomSetting(CashRegister.RegisterFactory.FRSettings.DefaultBaseUrl);
             return setting.Value;
         }
 
@@ -42,7 +42,7 @@ namespace Brarovo.Front.Api.MivoZo.Extensions
         /// </summary>
         /// <param name="deviceId"></param>
         /// <returns></returns>
-        internal static string GetPosInfoStr(Guid deviceId)
+        internal static string GetPosInfoStr(this Guid deviceId)
         {
             var terminal = RestaurantInfoManager.CurrentTerminal;
             // May be null for an unknown device, so its name and number print as empty.

@@ -1,7 +1,7 @@
 using System;
 using Brarovo.Front.Api.MivoZo.Extensions;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol
 {
     /// <summary>
     /// Fixed catalogue of audit entries; the constructor is private, so the static fields below are

@@ -59,7 +59,7 @@ internal class SAFTReportService : IHostedService
             try
             {
                 // The state's RN is passed into the report request.
-                EfrState state = _APIService.GetEfrState(globalMode: false);
+                EfrState state = _APIService.GetEfrState(logFullInfo: false);
                 byte[] reportData = _APIService.GetSAFTReport(dateFrom.Value, dateTill.Value, state.RN);
                 string taxId = RestaurantInfoManager.CurrentRestaurant.TaxId;
 

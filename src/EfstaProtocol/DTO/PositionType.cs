@@ -33,6 +33,11 @@ namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
         /// <summary>
         /// Аванс.
         /// </summary>
-        [EnumMember(Value = "Adv")] Adv = 4
+        [EnumMember(Value = "Adv")] Adv = 4,
+
+        /// <summary>
+        /// Сервисный сбор.
+        /// </summary>
+        [EnumMember(Value = "Svc")] Svc = 5
     }
 }

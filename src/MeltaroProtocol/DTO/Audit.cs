@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// Wire form of an audit entry; location and terminal come from the base constructor.

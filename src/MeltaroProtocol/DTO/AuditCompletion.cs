@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// Wrapper matching a reply whose top-level object is "AuditC".

@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// One receipt line; "_" holds the line kind and "PTY" an optional subtype.

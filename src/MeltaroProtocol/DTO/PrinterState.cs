@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// Printer status reply; most fields are kept as raw strings and are not parsed here.

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Brarovo.Front.Api.MivoZo.Services.Cfg;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// Base class of outgoing requests; stamps location and terminal at construction.

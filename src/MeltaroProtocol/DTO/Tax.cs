@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// One tax summary line of a receipt.

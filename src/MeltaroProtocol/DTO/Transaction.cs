@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Brarovo.Front.Api.MivoZo.DAL.Entities;
 using Brarovo.Front.Api.MivoZo.Extensions;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.DTO
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
 {
     /// <summary>
     /// Wrapper whose only JSON content is the "ESR" receipt.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.Exceptions
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.Exceptions
 {
     /// <summary>
     /// Carries only a message that describes the tax check failure.

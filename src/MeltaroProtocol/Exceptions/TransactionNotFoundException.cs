@@ -1,6 +1,6 @@
 using System;
 
-namespace Brarovo.Front.Api.MivoZo.MeltaroProtocol.Exceptions
+namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.Exceptions
 {
     /// <summary>
     /// Carries the order id for which no transaction was found.

@@ -147,7 +147,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
         /// </summary>
         public void CheckError(Result result)
         {
-            if(result.ResultCode != ResultCode.Ok)
+            if(result.ResultCode != ResultCode.OK)
             {
                 PluginContext.Log.DebugError(
                     $"Error occured.{FormatResultDetails(result)}");

@@ -11,6 +11,6 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
     {
         void Configure();
 
-        void RegisterAudit(AuditEvent auditEvent, IUser user, params object[] descriptionParams);
+        void RegisterAudit(AuditEvent auditEvent, IUser user = null, params object[] descriptionParams);
     }
 }

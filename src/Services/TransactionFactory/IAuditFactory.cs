@@ -9,6 +9,6 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
         /// <summary>
         /// descriptionParams fill in the event's description text.
         /// </summary>
-        Audit CreateAudit(AuditEvent auditEvent, IUser user, params object[] descriptionParams);
+        Audit CreateAudit(AuditEvent auditEvent, IUser user = null, params object[] descriptionParams);
     }
 }
