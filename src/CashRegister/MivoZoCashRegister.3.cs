@@ -111,8 +111,9 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
         }
 
         /// <summary>
-        /// Compares only the transaction point of the newest receipt held by the service. A match
-        /// counts as a duplicate only when that receipt has at least one payment.
+        /// Compares the transaction point and the total of the newest receipt held by the service,
+        /// so an advance and the final invoice of one order are told apart. A match counts as a
+        /// duplicate only when that receipt has at least one payment.
         /// </summary>
         private bool IsDuplicateOfLastTransaction(Transaction transaction)
         {
@@ -120,6 +121,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             var lastTransactions = rawLastTransactions.TryDeserialize<IEnumerable<Transaction>>(logJson: true);
             var lastSimpleReceipt = lastTransactions?.FirstOrDefault()?.SimpleReceipt;
             return lastSimpleReceipt?.TransactionPoint == transaction.SimpleReceipt.TransactionPoint
+                && lastSimpleReceipt?.Total == transaction.SimpleReceipt.Total
                 && lastSimpleReceipt?.Payments?.Count > 0;
         }
     }
