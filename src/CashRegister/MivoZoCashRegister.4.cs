@@ -56,9 +56,9 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             var trDto = TransactionFactory.CreateRefund(chequeTask, transactionInfo);
             var trDtoCompletion = APIService.Register(trDto);
             APIService.CheckError(trDtoCompletion.TraC.Result);
-            // Removes by the task's order id, which may differ from the id the transaction was
-            // found under.
-            DbStorage.RemovePaymentTransaction(chequeTask.OrderId);
+            // Removes the transaction under the id it was found under, which for an order of a
+            // closed shift or a storno differs from the task's order id.
+            DbStorage.RemovePaymentTransaction(paymentTransactionEntity.OrderId);
             
             SaveNIF(chequeTask?.CustomerDetailsInfo, order, operationService);
 

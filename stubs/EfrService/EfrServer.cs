@@ -78,6 +78,11 @@ namespace EfrService
             _thread.Start();
         }
 
+        /// <summary>
+        /// Stops answering, as an unreachable service would; Start serves again with the same journal.
+        /// </summary>
+        public void Stop() => _listener.Stop();
+
         public void Dispose()
         {
             if (_listener.IsListening)
