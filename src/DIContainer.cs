@@ -109,7 +109,9 @@ namespace Brarovo.Front.Api.MivoZo
             {
                 if (disposing)
                 {
-                    // Disposes the host, its service provider and the singletons it created.
+                    // Stops every hosted service, which removes what each registered with the
+                    // host, then disposes the host, its service provider and its singletons.
+                    ServiceHost.StopAsync().GetAwaiter().GetResult();
                     ServiceHost.Dispose();
                 }
 
