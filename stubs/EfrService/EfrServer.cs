@@ -83,6 +83,8 @@ namespace EfrService
         /// </summary>
         public void Stop() => _listener.Stop();
 
+        public bool Listening => _listener.IsListening;
+
         public void Dispose()
         {
             if (_listener.IsListening)

@@ -53,10 +53,13 @@ namespace Brarovo.Front.Api.MivoZo.Tests
         }
 
         /// <summary>
-        /// Restores what the tests rely on: a running device and an open cafe session.
+        /// Restores what the tests rely on: a reachable service, a running device and an open cafe
+        /// session.
         /// </summary>
         public void Ready()
         {
+            if (!Efr.Listening)
+                Efr.Start();
             if (Program.Device.GetDeviceInfo().State != State.Running)
                 Run("device start");
             if (Host.Session == null)

@@ -126,7 +126,8 @@ namespace Brarovo.Front.Api.MivoZo.Tests
             var paid = PaidOrder();
             _f.Run("user 8 Gabor");
             _f.Efr.Stop();
-            var offline = _f.Run("user 9 Hanna", "drawer", $"click \"PRINT FISCAL RECEIPT\" order={paid.Number}", $"click \"RECEIPT COPY\" order={paid.Number}");
+            var offline = _f.Run("user 9 Hanna", "restaurant LegalName=\"Offline Kft.\"", "drawer", $"click \"PRINT FISCAL RECEIPT\" order={paid.Number}", $"click \"RECEIPT COPY\" order={paid.Number}");
+            Assert.Equal(1, offline.Split('\n').Count(l => l.StartsWith("!! ")));
             Assert.Contains("!! DeviceException: Error occurred while opening drawer.", offline);
             Assert.Equal(2, offline.Split('\n').Count(l => l.StartsWith("[Error popup]")));
             Assert.True(_f.Storage.ContainsCachedOperations());
@@ -141,10 +142,11 @@ namespace Brarovo.Front.Api.MivoZo.Tests
                 {
                     "audit 120: Connection to EFR service restored", "audit 123: Start sending data queue to EFR after reconnection",
                     "audit 70: Connection to EFR service lost", "audit 40: User Gabor Logged Out", "audit 80: User Hanna Logged In",
-                    "configuration BB01_POS1 stored", "audit 410: Store properties changed", "audit 125: All data synced with EFR after reconnection",
+                    "audit 410: Store properties changed", "configuration BB01_POS1 stored", "audit 410: Store properties changed", "audit 125: All data synced with EFR after reconnection",
                 },
                 _f.Efr.Printed.Skip(printed));
             Assert.False(_f.Storage.ContainsCachedOperations());
+            Assert.Equal("Offline Kft.", (string)_f.Efr.Configuration["Cmp"]["Nam"]);
         }
 
         [Fact]

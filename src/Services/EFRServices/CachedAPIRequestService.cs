@@ -52,9 +52,20 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
 
         public void Configure()
         {
-            var header = _apiService.GetCurrentConfiguration();
-            //если только перед этим не сохраняли настройки, то конфигурация будет отличаться, нужно сохранить её и снова отправить провайдеру
-            var configuration = _configurationFactory.CreateConfiguration(header);
+            Configuration configuration;
+            try
+            {
+                var header = _apiService.GetCurrentConfiguration();
+                //если только перед этим не сохраняли настройки, то конфигурация будет отличаться, нужно сохранить её и снова отправить провайдеру
+                configuration = _configurationFactory.CreateConfiguration(header);
+            }
+            catch (Exception e)
+            {
+                // Without the service's current configuration none can be built; the caller goes
+                // on, and the next change sends the data again.
+                PluginLog.DebugError(PluginContext.Log, "Couldn't get cfg. " + e.GetType().FullName + ": " + e.Message);
+                return;
+            }
             if (_cacheService.CacheIfNotEmpty(configuration))
                 return;
 
