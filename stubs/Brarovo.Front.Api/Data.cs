@@ -102,7 +102,6 @@ namespace Brarovo.Front.Api.Data.Organization
 
     public interface ITerminalsGroup
     {
-        Guid Id { get; }
     }
 
     public sealed class HostTerminalSettings
@@ -116,7 +115,6 @@ namespace Brarovo.Front.Api.Data.Organization.Sections
 {
     public interface ITable
     {
-        Guid Id { get; }
     }
 
     public interface IRestaurantSection
@@ -158,8 +156,7 @@ namespace Brarovo.Front.Api.Data.Payments
     public enum PaymentTypeKind
     {
         Cash,
-        Card,
-        Credit
+        Card
     }
 
     public sealed class PaymentType

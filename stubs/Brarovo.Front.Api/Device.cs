@@ -162,7 +162,6 @@ namespace Brarovo.Front.Api.Data.Device.Tasks
 {
     public sealed class SupportedCommand
     {
-        public string Name { get; set; }
     }
 
     public sealed class ChequePayment
@@ -208,7 +207,6 @@ namespace Brarovo.Front.Api.Data.Device.Tasks
 
     public sealed class BillTask
     {
-        public Guid OrderId { get; set; }
     }
 
     public sealed class GetCashRegisterStatusTask

@@ -34,7 +34,6 @@ namespace HostExample
 
     public sealed class Table : ITable, IRestaurantSection
     {
-        public Guid Id { get; } = Guid.NewGuid();
         public IEnumerable<ITable> Tables => new[] { this };
     }
 

@@ -123,7 +123,7 @@ namespace HostExample
             decimal Number(int index, decimal fallback = 0) => positional.Count > index ? decimal.Parse(positional[index].TrimEnd('%'), CultureInfo.InvariantCulture) : fallback;
             switch (command)
             {
-                case "device": Device_(positional.FirstOrDefault(), named, vm); break;
+                case "device": DeviceCommand(positional.FirstOrDefault(), named, vm); break;
                 case "user":
                     Host.Cashier = positional[0] == "off" ? null : new User { Code = positional[0], Name = string.Join(" ", positional.Skip(1)) };
                     Host.UserChanges.OnNext(Host.Cashier);
@@ -147,7 +147,7 @@ namespace HostExample
                     Host.CultureChanges.OnNext(positional[0] == "host" ? (null, null) : (new CultureInfo(positional[0]), new CultureInfo(positional.Count > 1 ? positional[1] : positional[0])));
                     Output.WriteLine($"=> culture {CultureInfo.CurrentCulture.Name}, UI culture {CultureInfo.CurrentUICulture.Name}");
                     break;
-                case "session": Session(positional[0], arg, vm); break;
+                case "session": SessionCommand(positional[0], arg, vm); break;
                 case "order":
                     var number = positional.Count > 0 ? int.Parse(positional[0]) : Host.Orders.Select(o => o.Number).DefaultIfEmpty(0).Max() + 1;
                     Order = Host.Orders.LastOrDefault(o => o.Number == number) ?? NewOrder(number);
@@ -220,7 +220,7 @@ namespace HostExample
                 case "payout": Show(Device.DoPayOut(new PayOutTask { Sum = Number(0) }, Host.Cashier, vm)); break;
                 case "xreport": Show(Device.DoXReport(new XReportTask(), Host.Cashier, vm)); break;
                 case "drawer": Device.OpenDrawer(Host.Cashier, vm); Output.WriteLine("=> drawer opened"); break;
-                case "bill": Show(Device.DoBillCheque(new BillTask { OrderId = Order.Id }, vm)); break;
+                case "bill": Show(Device.DoBillCheque(new BillTask(), vm)); break;
                 case "print":
                     var document = Host.Format(Order?.Id ?? Guid.Empty, new Document { Markup = XElement.Parse(line.Trim().Substring("print".Length)) });
                     Output.WriteLine($"[document] {document.Markup.ToString(SaveOptions.DisableFormatting)}");
@@ -247,7 +247,7 @@ namespace HostExample
             }
         }
 
-        private void Device_(string action, List<string[]> named, IViewManager vm)
+        private void DeviceCommand(string action, List<string[]> named, IViewManager vm)
         {
             var factory = Host.Factories.Single(f => f.FactoryCode == FactoryCode);
             switch (action)
@@ -304,7 +304,7 @@ namespace HostExample
             }
         }
 
-        private void Session(string action, Func<string, string> arg, IViewManager vm)
+        private void SessionCommand(string action, Func<string, string> arg, IViewManager vm)
         {
             if (action == "open")
             {
