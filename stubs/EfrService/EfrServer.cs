@@ -144,7 +144,7 @@ namespace EfrService
                     Configuration = (JObject)JObject.Parse(body)["cfg"] ?? throw new InvalidDataException("cfg missing");
                     ConfigurationRn = query["RN"] ?? "def";
                     Print($"configuration {ConfigurationRn} stored");
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "GET /state":
                     return (200, new JObject { ["Version"] = "1.0-stand-in", ["RN"] = ConfigurationRn });
                 case "GET /render/text":
@@ -156,24 +156,24 @@ namespace EfrService
                     if (found == null)
                         return Fail(404, "#errUnknownFN");
                     Print("reprint " + Render(found).Replace(Environment.NewLine, " | "));
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "POST /peri/print/list":
                     var zi = int.Parse(query["ZI"]);
                     Print($"document list of Z {zi}: " + string.Join(", ", Journal.Where(t => IsFiscal(t) && (int?)t["ZI"] == zi).Select(t => (string)t["TraC"]["Fis"]["FN"])));
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "POST /peri/print/usb-mode":
                     UsbMode = query["enable"] == "1";
                     Print($"USB mode {(UsbMode ? "on" : "off")}");
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "POST /peri/print/ping":
                     Print("NAV ping answered");
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "POST /peri/drawer":
                     Print("drawer opened");
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "POST /peri/display":
                     Print("display: " + body);
-                    return (200, new JObject { ["Result"] = Ok() });
+                    return Done();
                 case "GET /peri/print/state":
                     return (200, PrinterState());
                 default:
@@ -182,6 +182,8 @@ namespace EfrService
         }
 
         private static JObject Ok() => new JObject { ["RC"] = "OK" };
+
+        private static (int, object) Done() => (200, new JObject { ["Result"] = Ok() });
 
         private static (int, object) Fail(int status, string errorCode)
             => (status, new JObject { ["Result"] = new JObject { ["RC"] = "NO", ["ErrorCode"] = errorCode, ["Warning"] = new JArray($"EFR stand-in {errorCode}") } });

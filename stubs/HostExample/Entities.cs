@@ -180,15 +180,16 @@ namespace HostExample
         public void Recalculate()
         {
             var entries = Entries.ToList();
+            var fullSum = FullSum;
             foreach (var discount in Discounts.Where(d => d.Percent.HasValue))
-                discount.DiscountSum = Math.Round(FullSum * discount.Percent.Value / 100, 2);
+                discount.DiscountSum = Math.Round(fullSum * discount.Percent.Value / 100, 2);
             foreach (var discount in Discounts)
             {
                 var shares = new Dictionary<Guid, decimal>();
                 var spread = 0m;
                 for (var i = 0; i < entries.Count; i++)
                 {
-                    var share = i == entries.Count - 1 ? discount.DiscountSum - spread : Math.Round(discount.DiscountSum * entries[i].Cost / FullSum, 2);
+                    var share = i == entries.Count - 1 ? discount.DiscountSum - spread : Math.Round(discount.DiscountSum * entries[i].Cost / fullSum, 2);
                     shares[entries[i].Id] = share;
                     spread += share;
                 }

@@ -32,6 +32,7 @@ namespace HostExample
     {
         private const string FactoryCode = "EFSTA [HU]";
         private static readonly Regex Token = new Regex("(?:[^\\s\"]+|\"[^\"]*\")+");
+        private static readonly Regex NamedArgument = new Regex("^[A-Za-z]+=");
         private readonly Dictionary<decimal, string> _taxGroups = new Dictionary<decimal, string> { [27m] = "A", [18m] = "B", [5m] = "C", [0m] = "E" };
         private (ChequeTask Task, OperationData Context) _lastCheque;
 
@@ -78,15 +79,14 @@ namespace HostExample
 
         private static IEnumerable<string> ReadConsole()
         {
-            string line;
-            while (Prompt() && (line = Console.ReadLine()) != null)
+            while (true)
+            {
+                Console.Write("> ");
+                var line = Console.ReadLine();
+                if (line == null)
+                    yield break;
                 yield return line;
-        }
-
-        private static bool Prompt()
-        {
-            Console.Write("> ");
-            return true;
+            }
         }
 
         public void Dispose() => Plugin?.Dispose();
@@ -101,8 +101,9 @@ namespace HostExample
                 return true;
             if (tokens[0] == "quit" || tokens[0] == "exit")
                 return false;
-            var positional = tokens.Skip(1).Where(t => !Regex.IsMatch(t, "^[A-Za-z]+=")).ToList();
-            var named = tokens.Skip(1).Where(t => Regex.IsMatch(t, "^[A-Za-z]+=")).Select(t => t.Split(new[] { '=' }, 2)).ToList();
+            var arguments = tokens.Skip(1).ToLookup(t => NamedArgument.IsMatch(t));
+            var positional = arguments[false].ToList();
+            var named = arguments[true].Select(t => t.Split(new[] { '=' }, 2)).ToList();
             string Arg(string name) => named.LastOrDefault(n => n[0] == name)?[1];
             try
             {
