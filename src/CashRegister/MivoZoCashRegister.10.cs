@@ -37,10 +37,9 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             var trDtoCompletion = APIService.Register(trDto);
             APIService.CheckError(trDtoCompletion.TraC.Result);
 
-            // The session is dereferenced here, so a missing open session fails only after the
-            // close has already been registered.
+            // With no open session the audit is still sent, its number and opening time left blank.
             CachedAPIRequestService.RegisterAudit(AuditEvent.CafeSessionClosed, cashier,
-                session.Number, session.OpenTime.ToCustomString());
+                session?.Number, session?.OpenTime.ToCustomString());
 
             return GetCashRegisterData();
         }

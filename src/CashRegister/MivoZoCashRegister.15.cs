@@ -18,8 +18,8 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
     {
         /// <summary>
         /// For example, a result sum of 100 paid with 20 in cash and 50 by card gives a diff of 20
-        /// - (100 - 50) = -30 and a drawer change of max(0, 20 + 30) = 50. Refunds reverse the sign
-        /// of both deltas.
+        /// - (100 - 50) = -30, so no change, and a drawer change of 20. Only a positive diff is
+        /// change given back from the cash. Refunds reverse the sign of both deltas.
         /// </summary>
         private CashRegisterState UpdateDBRegisterData(ChequeTask chequeTask)
         {
@@ -50,7 +50,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
 
             diff = cashPayment - (sum - totalPayment);
 
-            payment = Math.Max(0, chequeTask.CashPayment - diff);
+            payment = Math.Max(0, chequeTask.CashPayment - Math.Max(0, diff));
 
             PluginContext.Log.DebugInfo($"DB update:\nResult sum : {chequeTask.ResultSum}\nCash: {cashPayment}\nCard: {totalPayment}\nDiff: {diff}\n{tipsLog})");
             return UpdateDBRegisterData((multiplier * (payment)), multiplier * chequeTask.ResultSum);
@@ -106,7 +106,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
                 lastSession = DbStorage.GetLastCashRegisterState();
             }
             var cacheSum = lastSession?.Cache;
-            // Throws when no state has ever been stored and no session is open.
+            // With no state ever stored, the storage gives an empty one, so the next session is 1.
             var sessionNumber = isNextSession ? lastSession.Session + 1 : SessionNumber;
             var totalSum = isNextSession ? (decimal?)0 : lastSession?.TotalIncome;
             return new CashRegisterResult(cacheSum, totalSum, sessionNumber);

@@ -29,9 +29,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL
             }
             catch (Exception exception)
             {
-                // The exception is passed as a format argument of a message with no placeholder,
-                // so it may not show up in the log text.
-                PluginContext.Log.ErrorFormat("Database operation failed.", exception);
+                PluginContext.Log.ErrorFormat("Database operation failed. {0}", exception);
                 throw;
             }
         }
@@ -44,7 +42,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL
             }
             catch (Exception exception)
             {
-                PluginContext.Log.ErrorFormat("Database operation failed.", exception);
+                PluginContext.Log.ErrorFormat("Database operation failed. {0}", exception);
                 throw;
             }
         }

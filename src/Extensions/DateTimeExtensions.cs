@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.MivoZo.Extensions
         {
             // Day comes first, so these strings do not sort chronologically; use ToSortableString
             // where order matters.
-            return dateTime.ToString("dd-MM-yyyy HH:mm:ss");
+            return dateTime.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
         }
     }
 }

@@ -15,7 +15,10 @@ namespace Brarovo.Front.Api.MivoZo.EfstaProtocol
 
         internal string Description { get; }
 
-        internal string DateTime { get; }
+        /// <summary>
+        /// The local time at which the entry is read, i.e. when its audit is created.
+        /// </summary>
+        internal string DateTime => System.DateTime.Now.ToSortableString();
 
         /// <summary>
         /// Several entries share a code and title and differ only in description, e.g. 80 for
@@ -58,9 +61,6 @@ namespace Brarovo.Front.Api.MivoZo.EfstaProtocol
             Code = code;
             Title = title ?? throw new ArgumentNullException(nameof(title));
             Description = description ?? throw new ArgumentNullException(nameof(description));
-            // The timestamp is taken once, when the static field is first initialised, and is
-            // never refreshed, so every later use of the same entry carries that first local time.
-            DateTime = System.DateTime.Now.ToSortableString();
         }
     }
 }

@@ -94,25 +94,30 @@ internal class SAFTReportService : IHostedService
                 /// The native dialog will result in aggressive app focus swtiching.
                 /// So we create a hidden window before showing the SaveFileDialog.
                 Window wnd = OpenFileDialogWindow();
-                var sfd = new SaveFileDialog
+                try
                 {
-                    Filter = "ZIP-file (*.zip)|*.zip",
-                    FileName = reportName
-                };
-                if (sfd.ShowDialog() == true)
-                {
-                    using (Stream stream = sfd.OpenFile())
+                    var sfd = new SaveFileDialog
                     {
-                        if (stream != null)
+                        Filter = "ZIP-file (*.zip)|*.zip",
+                        FileName = reportName
+                    };
+                    if (sfd.ShowDialog() == true)
+                    {
+                        using (Stream stream = sfd.OpenFile())
                         {
-                            stream.Write(reportData, 0, reportData.Length);
-                            stream.Close();
+                            if (stream != null)
+                            {
+                                stream.Write(reportData, 0, reportData.Length);
+                                stream.Close();
+                            }
                         }
                     }
                 }
-                // The hidden window is closed only on the normal path. If an exception is thrown
-                // after it opens, it stays open.
-                wnd.Close();
+                finally
+                {
+                    // The hidden window is closed also when the dialog or the file write throws.
+                    wnd.Close();
+                }
             }
             catch (WebException ex)
             {

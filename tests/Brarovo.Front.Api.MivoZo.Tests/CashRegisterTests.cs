@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Brarovo.Front.Api.Data.Device.Tasks;
+using Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO;
+using Brarovo.Front.Api.MivoZo.Extensions;
 using Brarovo.Front.Api.MivoZo.Resources;
 using HostExample;
 using Newtonsoft.Json.Linq;
@@ -63,13 +65,18 @@ namespace Brarovo.Front.Api.MivoZo.Tests
             Assert.Equal(journal, _f.Efr.Journal.Count);
             Assert.Equal(_f.Host.Session.Number, reopened.SessionNumber);
             Assert.Equal("0", _f.Host.TryGetCustomData("SessionPayInAmount"));
+
+            var listed = "{\"TraC\":{\"Result\":{\"RC\":\"NO\",\"ErrorCode\":[\"#errA\",\"#errEkasaClosedDayRequired\"]}}}".TryDeserialize<RootTransactionCompletion>();
+            Assert.Equal("#errA, #errEkasaClosedDayRequired", listed.TraC.Result.ErrorCodeStr);
         }
 
         [Fact]
         public void SaleBecomesOneReceiptWithNumberedLinesPaymentsAndCustomer()
         {
             var cashBefore = _f.Program.Device.GetCashRegisterData().CashSum;
-            var output = _f.Run("order", "product Pizza 2500 2", "modifier Cheese 300", "compound Half 1200 Other 1000", "service Delivery 500",
+            _f.Run("order", "product Pizza 2500 2", "modifier Cheese 300", "compound Half 1200 Other 1000");
+            ((Product)((CompoundItem)_f.Program.Order.RootItems.Last()).PrimaryComponent.Product).Price = 1500;
+            var output = _f.Run("service Delivery 500",
                 "discount 10%", "surcharge 600", "tip 400 card", "pay cash=7000 card=1500 customer=\"Juan Perez\" nif=B58378431 city=Madrid country=ES");
             var receipt = _f.LastReceipt;
             var lines = receipt["PosA"];
@@ -95,6 +102,14 @@ namespace Brarovo.Front.Api.MivoZo.Tests
             Assert.Equal((int)_f.LastCompletion["SQ"], (int)result["SaleNumber"]);
             Assert.Equal(0, (int)result["BillNumber"]);
             Assert.Equal((string)fiscal["Signature"], (string)result["DocumentSign"]);
+
+            // Cash short of what the card leaves: the rest was paid some other way.
+            _f.Run("order", "product Tea 2000");
+            var cash = _f.Program.Device.GetCashRegisterData().CashSum;
+            var partly = new ChequeTask { Id = Guid.NewGuid(), OrderId = _f.Program.Order.Id, OrderNumber = _f.Program.Order.Number, ResultSum = 2000, CashPayment = 500 };
+            partly.CashPayments.Add(new ChequePayment { Name = "Cash", Sum = 500 });
+            _f.Program.Device.DoCheque(partly, null, new OperationData(), _f.Host);
+            Assert.Equal(cash + 500, _f.Program.Device.GetCashRegisterData().CashSum);
         }
 
         [Fact]
@@ -118,6 +133,12 @@ namespace Brarovo.Front.Api.MivoZo.Tests
             Assert.Contains("!! PaymentActionFailedException: NIF '123' is neither", _f.Run("pay customer=Bad nif=123"));
             Assert.Contains("!! NotSupportedException: " + EfstaResources.SurchargesNotAllowed, _f.Run("surcharge 100 name=Other", "pay"));
             Assert.Equal(journal, _f.Efr.Journal.Count);
+
+            // The setting's name with a trailing space still takes a surcharge named without it.
+            _f.Run("device setup ServiceChargeName=\"Szerviz \" Autorun=true", "order", "product Pizza 2500", "surcharge 250 name=Szerviz", "pay");
+            _f.Run("device setup ServiceChargeName=ServiceSurcharge Autorun=true");
+            Assert.Equal("2750.00", (string)_f.LastReceipt["T"]);
+            Assert.Equal("Svc", (string)_f.LastReceipt["PosA"][1]["PTY"]);
         }
 
         [Fact]
@@ -192,7 +213,7 @@ namespace Brarovo.Front.Api.MivoZo.Tests
         [Fact]
         public void RefundFindsThePaymentOfAPastOrderOrOfTheStornedOrder()
         {
-            _f.Run("order", "product Pancake 900", "product Coffee 450", "pay");
+            _f.Run("order", "product Pancake 900", "product Coffee 450", "product Coffee 300", "pay");
             var past = _f.Program.Order;
             _f.Run("order", "product Salad 1300", "pay");
             var storned = _f.Program.Order;
@@ -200,7 +221,8 @@ namespace Brarovo.Front.Api.MivoZo.Tests
 
             _f.Run($"refund {past.Number}");
             Assert.Equal(new[] { "Pancake", "Coffee" }, Strings(_f.LastReceipt["PosA"], "Dsc"));
-            Assert.Equal("-1350.00", (string)_f.LastReceipt["T"]);
+            Assert.Equal(new[] { "-900.00", "-750.00" }, Strings(_f.LastReceipt["PosA"], "Amt"));
+            Assert.Equal("-1650.00", (string)_f.LastReceipt["T"]);
             Assert.Null(_f.Storage.GetPaymentTransaction(past.Id));
 
             _f.Run("order", "product Salad 1300", "pay");
@@ -235,6 +257,11 @@ namespace Brarovo.Front.Api.MivoZo.Tests
             Assert.NotNull(_f.LastCompletion["Z"]);
             Assert.Equal($"Cash shift closure #{session.Number} opened at {session.OpenTime:dd-MM-yyyy HH:mm:ss}", (string)_f.Efr.Audits.Last()["Dsc"]);
             Assert.Equal(170, (int)_f.Efr.Audits.Last()["Code"]);
+
+            // No session passed in and none open: the day is still closed, the audit left blank.
+            Assert.NotNull(_f.Program.Device.DoZReport(null, new ZReportTask(), _f.Host.Cashier, null));
+            Assert.Equal("Z", (string)_f.LastReceipt["NFS"]);
+            Assert.Equal("Cash shift closure # opened at ", (string)_f.Efr.Audits.Last()["Dsc"]);
         }
 
         [Fact]

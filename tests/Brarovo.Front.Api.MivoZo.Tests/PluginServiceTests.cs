@@ -103,8 +103,11 @@ namespace Brarovo.Front.Api.MivoZo.Tests
         [Fact]
         public void UserRestaurantAndTerminalChangesReachTheService()
         {
+            Thread.Sleep(1000);
+            var now = DateTime.Parse(DateTime.Now.ToString("s"));
             _f.Run("user 5 Eva", "user 6 Ferenc");
             Assert.Equal(new[] { "5 User Eva Logged In", "5 User Eva Logged Out", "6 User Ferenc Logged In" }, _f.Efr.Audits.Skip(_f.Efr.Audits.Count - 3).Select(a => $"{a["Opr"]} {a["Dsc"]}"));
+            Assert.True((DateTime)_f.Efr.Audits.Last()["D"] >= now);
 
             _f.Run("restaurant TaxId=HU11112222 City=Debrecen");
             Assert.Equal("HU11112222", (string)_f.Efr.Configuration["Cmp"]["TaxId"]);

@@ -13,10 +13,10 @@ namespace Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO
         internal ResultCode ResultCode { get; set; }
 
         /// <summary>
-        /// Held as a JValue, because the service may send either a single value or a list.
+        /// Held as a JToken, because the service may send either a single value or a list.
         /// </summary>
         [JsonProperty("ErrorCode")]
-        internal JValue ErrorCode { get; set; }
+        internal JToken ErrorCode { get; set; }
 
         /// <summary>
         /// Gives null when there is no error code; a list is joined with ", ", e.g. ["A","B"]

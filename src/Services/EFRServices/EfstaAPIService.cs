@@ -327,7 +327,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             // The user message wins; otherwise the text after the last '#' of the first debug line
             // that contains the error code is used, falling back to a generic resource text.
             return result.UserMessage ?? result.DebugMessage?
-                .Where(x => x.Contains(result.ErrorCodeStr))
+                .Where(x => result.ErrorCodeStr != null && x.Contains(result.ErrorCodeStr))
                 .FirstOrDefault()?
                 .Split('#')
                 .LastOrDefault() ?? EfstaResources.EfrDataExchangeError;

@@ -51,8 +51,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
         public IEnumerable<PositionLine> GetPositionLines(IOrder order)
         {
             // Negative discounts are surcharges and are rejected, except the configured service
-            // charge and rounding entries; the name is trimmed here but compared untrimmed further
-            // down.
+            // charge and rounding entries; the name is compared trimmed here and further down.
             if (order.AppliedDiscounts.Where(d => d.DiscountSum < 0 && d.Discount.DiscountType.Name != _serviceChargeName.Trim() && !d.IsRounding).Any())
                 throw new NotSupportedException(EfstaResources.SurchargesNotAllowed);
 
@@ -79,7 +78,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
                         discount.DiscountSumByOrderItemId.Where(i => i.Key == position.ItemId).Select(d => d.Value).Sum();
 
                 if (discountOnPosition != 0)
-                    discounts.Add(CreateDiscountLine(position.PositionNumber, discountOnPosition, order.FullSum));
+                    discounts.Add(CreateDiscountLine(position.PositionNumber, discountOnPosition, position.Amount.FromMoneyStringToDecimal()));
             }
 
             foreach (var discount in discounts)
@@ -94,7 +93,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
             // Only the first service-charge entry becomes a line, with "*" as its reference so it
             // applies to the whole order rather than to one position.
             var discountAccountInfo = order.AppliedDiscounts
-                .Where(d => d.Discount.DiscountType.Name == _serviceChargeName).FirstOrDefault();
+                .Where(d => d.Discount.DiscountType.Name == _serviceChargeName.Trim()).FirstOrDefault();
             if (discountAccountInfo is not null)
             {
                 positions

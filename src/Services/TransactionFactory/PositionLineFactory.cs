@@ -82,7 +82,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
 
                 if (itemDiscountSum != 0)
                 {
-                    discountList.Add(CreateDiscountLine(position.PositionNumber, itemDiscountSum, order.FullSum));
+                    discountList.Add(CreateDiscountLine(position.PositionNumber, itemDiscountSum, position.Amount.FromMoneyStringToDecimal()));
                 }
             }
 
@@ -107,7 +107,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
 
         private IEnumerable<PositionLine> AddServiceCharge(IOrder order, Func<IProduct, string> getTaxGroup)
         {
-            var serviceCharge = order.AppliedDiscounts.Where(d => d.DiscountSum < 0 && d.Discount.DiscountType.Name.StartsWith(_serviceChargeName));
+            var serviceCharge = order.AppliedDiscounts.Where(d => d.DiscountSum < 0 && d.Discount.DiscountType.Name.StartsWith(_serviceChargeName.Trim()));
             if (serviceCharge == null)
                 yield break;
             foreach (var charge in serviceCharge)

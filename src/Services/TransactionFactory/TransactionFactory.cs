@@ -270,10 +270,11 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
 
             foreach (ChequeSale sale in chequeTask.Sales)
             {
-                // When names repeat, the first matching line is reused and overwritten, and the
-                // grouping below merges the entries.
-                PositionLine position = transaction.SimpleReceipt.Positions.FirstOrDefault(x => x.Description.Equals(sale.Name))
-                                        ?? throw new InvalidOperationException($"Position '{sale.Name}' not found in original transaction.");
+                // When names repeat, each sale takes its own copy of the first matching line, and
+                // the grouping below merges the entries.
+                PositionLine position = (transaction.SimpleReceipt.Positions.FirstOrDefault(x => x.Description.Equals(sale.Name))
+                                        ?? throw new InvalidOperationException($"Position '{sale.Name}' not found in original transaction."))
+                                        .SerializeToJson(logJson: false).TryDeserialize<PositionLine>(logJson: false);
 
                 position.Amount = sale.Sum.Value.ToMoneyString();
                 position.Quantity = sale.Amount.Value.ToQuantityString();

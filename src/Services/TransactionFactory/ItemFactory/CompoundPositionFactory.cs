@@ -40,10 +40,9 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory.ItemFactory
         {
             var productLine = GetPositionLine(component, getTaxGroup);
 
-            // The amount uses the product's catalogue price, while the Price field uses the
-            // component price, so the two can disagree. For example, with price 1000 and amount 2,
-            // the amount is 2000.
-            productLine.Amount = (component.Product.Price * amount).ToMoneyString();
+            // The amount uses the component price, as the Price field does. For example, with price
+            // 1000 and amount 2, the amount is 2000.
+            productLine.Amount = (component.Price * amount).ToMoneyString();
             productLine.Quantity = amount.ToQuantityString();
 
             List<PositionLine> result = new List<PositionLine> { productLine };
