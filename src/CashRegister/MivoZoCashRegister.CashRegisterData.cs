@@ -27,11 +27,6 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
 
             var tipsLog = string.Empty;
 
-            decimal payment;
-            decimal totalPayment;
-            decimal diff;
-            decimal cashPayment;
-
             if (!chequeTask.IsRefund)
             {
                 var orderInfo = PluginContext.Operations.GetOrderById(chequeTask.OrderId);
@@ -43,27 +38,27 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
                 tipsLog = $"Tips: {tips} ({tipsCard}, {tipsCash}";
             }
 
-            cashPayment = chequeTask.CashPayment;
-            totalPayment = chequeTask.CardPayments.Sum(p => p.Sum);
+            var cashPayment = chequeTask.CashPayment;
+            var cardPayment = chequeTask.CardPayments.Sum(p => p.Sum);
 
             var sum = chequeTask.ResultSum;
 
-            diff = cashPayment - (sum - totalPayment);
+            var diff = cashPayment - (sum - cardPayment);
 
-            payment = Math.Max(0, chequeTask.CashPayment - Math.Max(0, diff));
+            var payment = Math.Max(0, chequeTask.CashPayment - Math.Max(0, diff));
 
-            PluginContext.Log.DebugInfo($"DB update:\nResult sum : {chequeTask.ResultSum}\nCash: {cashPayment}\nCard: {totalPayment}\nDiff: {diff}\n{tipsLog})");
-            return UpdateDBRegisterData((multiplier * (payment)), multiplier * chequeTask.ResultSum);
+            PluginContext.Log.DebugInfo($"DB update:\nResult sum : {chequeTask.ResultSum}\nCash: {cashPayment}\nCard: {cardPayment}\nDiff: {diff}\n{tipsLog})");
+            return UpdateDBRegisterData(multiplier * payment, multiplier * chequeTask.ResultSum);
         }
         
-        private CashRegisterState UpdateDBRegisterData(decimal deltaCache, decimal deltaTotal)
+        private CashRegisterState UpdateDBRegisterData(decimal deltaCash, decimal deltaTotal)
         {
             // Without an open session nothing is stored and an empty state is returned.
             if (!SessionNumber.HasValue)
             {
                 return new CashRegisterState();
             }
-            return DbStorage.CreateOrUpdateCashRegisterState(SessionNumber.Value, deltaCache, deltaTotal);
+            return DbStorage.CreateOrUpdateCashRegisterState(SessionNumber.Value, deltaCash, deltaTotal);
         }
        
         private CashRegisterResult GetCashRegisterData(TransactionCompletion transactionCompletion, Transaction transaction)
@@ -71,16 +66,16 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             var result = GetCashRegisterData();
 
             // The document number is the part after the last hyphen of the "ATCUD:" fiscal tag.
-            var cn = transactionCompletion?.FiscalData?.FiscalTag?.Where(x => x.Label.Equals("ATCUD:"))?
+            var documentNumber = transactionCompletion?.FiscalData?.FiscalTag?.Where(x => x.Label.Equals("ATCUD:"))?
                 .FirstOrDefault()?.Value?.Split('-')?.LastOrDefault();
-            var fnq = transaction?.SimpleReceipt?.RefFiscalNumber?.Split('/')?.LastOrDefault();
+            var refFiscalNumberTail = transaction?.SimpleReceipt?.RefFiscalNumber?.Split('/')?.LastOrDefault();
 
             // When the reference does not parse, BillNumber becomes 0.
-            int.TryParse(fnq, out var fiscalNumberQ);
+            int.TryParse(refFiscalNumberTail, out var billNumber);
 
-            result.DocumentNumber = cn;
+            result.DocumentNumber = documentNumber;
             result.SaleNumber = transactionCompletion.SequenceNumber;
-            result.BillNumber = fiscalNumberQ;
+            result.BillNumber = billNumber;
             result.DocumentSign = transactionCompletion.FiscalData.Signature;
 
             PluginContext.Log.DebugInfo(JsonConvert.SerializeObject(result, Formatting.Indented));
@@ -105,11 +100,11 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             {
                 lastSession = DbStorage.GetLastCashRegisterState();
             }
-            var cacheSum = lastSession?.Cache;
+            var cashSum = lastSession?.Cache;
             // With no state ever stored, the storage gives an empty one, so the next session is 1.
             var sessionNumber = isNextSession ? lastSession.Session + 1 : SessionNumber;
             var totalSum = isNextSession ? (decimal?)0 : lastSession?.TotalIncome;
-            return new CashRegisterResult(cacheSum, totalSum, sessionNumber);
+            return new CashRegisterResult(cashSum, totalSum, sessionNumber);
         }
 
         private int? SessionNumber

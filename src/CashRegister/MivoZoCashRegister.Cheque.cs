@@ -48,8 +48,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             // drawer data without registering again.
             if (CashStateManager.IsChequeOperationSuccessful(chequeTask, context))
             {
-                var dummyData = GetCashRegisterData();
-                return dummyData;
+                return GetCashRegisterData();
             }
 
             CashRegisterResult doChequeResult = null;

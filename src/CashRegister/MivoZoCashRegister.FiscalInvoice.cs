@@ -56,9 +56,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             APIService.CheckError(response.TraC.Result);
             SaveNIF(chequeTask.CustomerDetailsInfo, order, operationService);
 
-            CashRegisterResult result = GetCashRegisterData(response.TraC, updatedTransaction);
-
-            return result;
+            return GetCashRegisterData(response.TraC, updatedTransaction);
         }
 
         private bool TryGetCachedPaymentResult(Guid orderId, int orderNumber, out CashRegisterResult result)
@@ -89,7 +87,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
         {
             return (ti.Result == null || ti.Result.ResultCode == 0)
                 && !string.IsNullOrEmpty(ti.FiscalNumber)
-                && int.TryParse(ti.DocumentNumber, out var docNumber);
+                && int.TryParse(ti.DocumentNumber, out _);
         }
 
         private (Transaction, RootTransactionCompletion) CreateInvoiceTransaction(

@@ -8,6 +8,7 @@ using Brarovo.Front.Api.Devices;
 using Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO;
 using Brarovo.Front.Api.MivoZo.Extensions;
 using Brarovo.Front.Api.MivoZo.Resources;
+using Brarovo.Front.Api.MivoZo.Services.EFRServices;
 using Brarovo.Front.Api.Exceptions;
 using Brarovo.Front.Api.UI;
 
@@ -28,18 +29,18 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             PluginContext.Log.StartMethod();
             CheckState();
 
-            RootTransactionCompletion drDtoCompletion = null;
+            RootTransactionCompletion trDtoCompletion = null;
             try
             {
                 var transaction = TransactionFactory.CreateCafeSessionOpened(cashier);
-                drDtoCompletion = APIService.Register(transaction);
-                APIService.CheckError(drDtoCompletion.TraC.Result);
+                trDtoCompletion = APIService.Register(transaction);
+                APIService.CheckError(trDtoCompletion.TraC.Result);
             }
             catch (DeviceException)
             {
                 // Only a day already open at the service is tolerated; a completion without that
                 // error code rethrows the original error.
-                if (drDtoCompletion?.TraC?.Result?.ErrorCodeStr == "#errEkasaClosedDayRequired")
+                if (trDtoCompletion?.TraC?.Result?.ErrorCodeStr == EfstaErrorCode.ErrEkasaClosedDayRequired)
                 {
                     PluginContext.Log.DebugWarn("Cash register already has opened day shift");
                 }

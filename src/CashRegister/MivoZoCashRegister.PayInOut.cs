@@ -38,9 +38,9 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             PluginContext.Log.StartMethod();
             Transaction trDto = TransactionFactory.CreatePayment(sum);
             trDto.SimpleReceipt.Reason = reason;
-            RootTransactionCompletion drDtoCompletion = APIService.Register(trDto);
+            RootTransactionCompletion trDtoCompletion = APIService.Register(trDto);
 
-            APIService.CheckError(drDtoCompletion.TraC.Result);
+            APIService.CheckError(trDtoCompletion.TraC.Result);
             // Changes only the drawer cash. A zero total delta leaves turnover untouched.
             UpdateDBRegisterData(sum, 0);
             // Only pay-ins add to the session total, because negative amounts are ignored there.

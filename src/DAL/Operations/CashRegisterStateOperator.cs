@@ -51,10 +51,10 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
         /// Income adds up within one session only, since a new session starts at zero; e.g. cash
         /// 500 plus a delta of -200 leaves 300.
         /// </summary>
-        public CashRegisterState CreateOrUpdateCashRegisterState(int sessionNumber, decimal deltaCache ,decimal deltaTotalIncome)
+        public CashRegisterState CreateOrUpdateCashRegisterState(int sessionNumber, decimal deltaCash, decimal deltaTotalIncome)
         {
             var result = GetCashRegisterState(sessionNumber);
-            result.Cache += deltaCache;
+            result.Cache += deltaCash;
             result.TotalIncome += deltaTotalIncome;
             Context.SaveChanges();
             return result;

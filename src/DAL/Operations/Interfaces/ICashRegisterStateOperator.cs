@@ -11,7 +11,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations.Interfaces
         /// <summary>
         /// Adds the given deltas to the session's state, creating it first if absent.
         /// </summary>
-        CashRegisterState CreateOrUpdateCashRegisterState(int sessionNumber, decimal deltaCache, decimal deltaTotalIncome);
+        CashRegisterState CreateOrUpdateCashRegisterState(int sessionNumber, decimal deltaCash, decimal deltaTotalIncome);
         CashRegisterState GetCashRegisterState(int sessionNumber);
         CashRegisterState GetLastCashRegisterState();
     }
