@@ -32,18 +32,18 @@ internal class RestaurantEventsService(
         // Scan pairs each new user with the previous one, so one change event can produce both the
         // logout of the old user and the logon of the new one.
         _subscriptions.Add(PluginContext.Notifications.CurrentUserChanged
-            .Scan((CurrentUser: null as IUser, PreviousUser: null as IUser), (x, currentUser) =>
-                (x.Item2, currentUser))
-            .Subscribe(x =>
+            .Scan((PreviousUser: null as IUser, CurrentUser: null as IUser), (users, currentUser) =>
+                (users.CurrentUser, currentUser))
+            .Subscribe(users =>
             {
                 // Audits are skipped until a cash register instance exists, so logons made before
                 // that are never recorded.
                 if (_efstaFactory.CashRegisterInstance is null) return;
                 // Logout is registered before logon so the audit trail shows them in that order.
-                if (x.Item1 is not null)
-                    _apiService.RegisterAudit(AuditEvent.UserLogout, x.Item1, x.Item1.Name);
-                if (x.Item2 is not null)
-                    _apiService.RegisterAudit(AuditEvent.UserLogon, x.Item2, x.Item2.Name);
+                if (users.PreviousUser is not null)
+                    _apiService.RegisterAudit(AuditEvent.UserLogout, users.PreviousUser, users.PreviousUser.Name);
+                if (users.CurrentUser is not null)
+                    _apiService.RegisterAudit(AuditEvent.UserLogon, users.CurrentUser, users.CurrentUser.Name);
             }));
         // Request sending TCP and TaxId changes requires reconfiguration.
         _subscriptions.Add(RestaurantInfoManager.RestaurantPropertiesChanged
