@@ -19,7 +19,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL
         /// session's figures.
         /// </summary>
         CashRegisterState CreateOrUpdateCashRegisterState(int sessionNumber, decimal deltaCash, decimal deltaTotalIncome);
-        void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJsn);
+        void CreatePaymentTransaction(Guid orderId, string transactionInfo, string receipt);
         void DeleteBillTransaction(Guid orderId);
         BillTransactionEntitiyItem GetBillTransaction(Guid orderId);
         CashRegisterState GetCashRegisterState(int sessionNumber);
@@ -33,7 +33,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL
         /// </summary>
         void RemoveCachedOperation(int index);
         void RemovePaymentTransaction(Guid orderId);
-        void UpdatePaymentTransaction(Guid orderId, string JsonReceipt);
+        void UpdatePaymentTransaction(Guid orderId, string receipt);
         bool UpdatePaymentTransactionCustomerData(Guid orderId, CustomerData customerData);
 
         void CreatePrepaymentTransaction(Guid orderId, string transactionInfo);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Brarovo.Front.Api.MivoZo.DAL.Entities;
 using Brarovo.Front.Api.MivoZo.DAL.Operations;
 using Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO;
-using DBOp = Brarovo.Front.Api.MivoZo.DAL.Operations;
 
 namespace Brarovo.Front.Api.MivoZo.DAL
 {
@@ -77,18 +76,18 @@ namespace Brarovo.Front.Api.MivoZo.DAL
         /// </summary>
         public void CreateOrUpdateBillTransaction(Guid orderId, string data)
         {
-            using (var dbOperator = new DBOp.BillTransactionsOperator())
+            using (var dbOperator = new BillTransactionsOperator())
                 ExecuteDatabaseOperation(() => dbOperator.CreateOrUpdateBillTransaction(orderId, data));
         }
 
         public BillTransactionEntitiyItem GetBillTransaction(Guid orderId)
         {
-            using (var dbOperator = new DBOp.BillTransactionsOperator())
+            using (var dbOperator = new BillTransactionsOperator())
                 return ExecuteDatabaseOperation(() => dbOperator.GetBillTransaction(orderId));
         }
         public void DeleteBillTransaction(Guid orderId)
         {
-            using (var dbOperator = new DBOp.BillTransactionsOperator())
+            using (var dbOperator = new BillTransactionsOperator())
                 ExecuteDatabaseOperation(() => dbOperator.DeleteBillTransaction(orderId));
         }
 
@@ -102,10 +101,10 @@ namespace Brarovo.Front.Api.MivoZo.DAL
         /// Always inserts; repeating this for the same order adds a second row, and lookups return
         /// only one of them.
         /// </summary>
-        public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJsn)
+        public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string receipt)
         {
             using (var dbOperator = new PaymentTransactionsOperator())
-                ExecuteDatabaseOperation(() => dbOperator.CreatePaymentTransaction(orderId, transactionInfo, documentJsn));
+                ExecuteDatabaseOperation(() => dbOperator.CreatePaymentTransaction(orderId, transactionInfo, receipt));
         }
 
         public void RemovePaymentTransaction(Guid orderId)
@@ -124,10 +123,10 @@ namespace Brarovo.Front.Api.MivoZo.DAL
         /// Writes the receipt only once; later calls for the same order leave the first one in
         /// place.
         /// </summary>
-        public void UpdatePaymentTransaction(Guid orderId, string JsonReceipt)
+        public void UpdatePaymentTransaction(Guid orderId, string receipt)
         {
             using (var dbOperator = new PaymentTransactionsOperator())
-                ExecuteDatabaseOperation(() => dbOperator.UpdatePaymentTransaction(orderId, JsonReceipt));
+                ExecuteDatabaseOperation(() => dbOperator.UpdatePaymentTransaction(orderId, receipt));
         }
 
         /// <summary>

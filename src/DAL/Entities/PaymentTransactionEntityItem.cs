@@ -10,7 +10,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Entities
     /// </summary>
     internal sealed class PaymentTransactionEntityItem
     {
-        private const Int32 Default = 2;
+        private const Int32 DefaultCopyCounter = 2;
 
         [Key]
         public Guid OrderId { get; set; }
@@ -39,11 +39,11 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Entities
         {
             get
             {
-                return PluginContext.Operations.TryGetCustomData(DocumentJsnKey);
+                return PluginContext.Operations.TryGetCustomData(ReceiptKey);
             }
             set
             {
-                PluginContext.Operations.AddOrUpdateCustomData(DocumentJsnKey, value);
+                PluginContext.Operations.AddOrUpdateCustomData(ReceiptKey, value);
             }
         }
 
@@ -60,11 +60,11 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Entities
             TransactionInfo = transactionInfo;
             Receipt = receipt;
             // New records start with a copy counter of 2.
-            CopyCounter = Default;
+            CopyCounter = DefaultCopyCounter;
         }
         [NotMapped]
         private string TransactionKey => string.Format("transactionInfo_{0}", OrderId);
         [NotMapped]
-        private string DocumentJsnKey => string.Format("documentJsn_{0}", OrderId);
+        private string ReceiptKey => string.Format("documentJsn_{0}", OrderId);
     }
 }

@@ -13,7 +13,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Entities
         public int Id { get; set; }
         public Guid OrderId { get; set; }
 
-        public System.String TransactionInfo { get; set; }
+        public string TransactionInfo { get; set; }
 
         public PrepaymentTransactionEntityItem()
         {

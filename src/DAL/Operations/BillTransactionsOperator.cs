@@ -29,8 +29,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
 
         public BillTransactionEntitiyItem GetBillTransaction(Guid orderId)
         {
-            var transactionItem = Context.BillOperations.FirstOrDefault(x => x.OrderId == orderId);
-            return transactionItem;
+            return Context.BillOperations.FirstOrDefault(x => x.OrderId == orderId);
         }
 
         /// <summary>

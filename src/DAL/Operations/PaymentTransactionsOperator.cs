@@ -9,17 +9,16 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
 {
     internal class PaymentTransactionsOperator : StorageOperator, IPaymentTransactionsOperator
     {
-        public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJsn)
+        public void CreatePaymentTransaction(Guid orderId, string transactionInfo, string receipt)
         {
-            var paymentItem = new PaymentTransactionEntityItem(orderId, transactionInfo, documentJsn);
+            var paymentItem = new PaymentTransactionEntityItem(orderId, transactionInfo, receipt);
             Context.PaymentTransactions.Add(paymentItem);
             Context.SaveChanges();
         }
 
         public PaymentTransactionEntityItem GetPaymentTransaction(Guid orderId)
         {
-            var paymentItem = Context.PaymentTransactions.FirstOrDefault(item => item.OrderId == orderId);
-            return paymentItem;
+            return Context.PaymentTransactions.FirstOrDefault(item => item.OrderId == orderId);
         }
 
         public void RemovePaymentTransaction(Guid orderId)
@@ -35,7 +34,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
         /// <summary>
         /// Missing orders are ignored.
         /// </summary>
-        public void IncreasePaymentTransactionCopyCounter(System.Guid orderId)
+        public void IncreasePaymentTransactionCopyCounter(Guid orderId)
         {
             var paymentItem = GetPaymentTransaction(orderId);
             if (paymentItem == null)
@@ -44,7 +43,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
             Context.SaveChanges();
         }
 
-        public void UpdatePaymentTransaction(System.Guid orderId, string JsonReceipt)
+        public void UpdatePaymentTransaction(Guid orderId, string receipt)
         {
             var paymentItem = GetPaymentTransaction(orderId);
             if (paymentItem == null)
@@ -53,7 +52,7 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations
             // place.
             if (!string.IsNullOrEmpty(paymentItem.Receipt))
                 return;
-            paymentItem.Receipt = JsonReceipt;
+            paymentItem.Receipt = receipt;
             Context.SaveChanges();
         }
 

@@ -9,14 +9,14 @@ namespace Brarovo.Front.Api.MivoZo.DAL.Operations.Interfaces
     /// </summary>
     internal interface IPaymentTransactionsOperator
     {
-        void CreatePaymentTransaction(Guid orderId, string transactionInfo, string documentJsn);
+        void CreatePaymentTransaction(Guid orderId, string transactionInfo, string receipt);
         PaymentTransactionEntityItem GetPaymentTransaction(Guid orderId);
         /// <summary>
         /// Counts reprinted copies of the order's receipt.
         /// </summary>
         void IncreasePaymentTransactionCopyCounter(Guid orderId);
         void RemovePaymentTransaction(Guid orderId);
-        void UpdatePaymentTransaction(Guid orderId, string JsonReceipt);
+        void UpdatePaymentTransaction(Guid orderId, string receipt);
         bool UpdatePaymentTransactionCustomerData(Guid orderId, CustomerData customerData);
     }
 }
