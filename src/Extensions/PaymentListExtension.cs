@@ -15,20 +15,20 @@ namespace Brarovo.Front.Api.MivoZo.Extensions
         /// <summary>
         /// Get payment list.
         ///</summary>
-        /// <param name="p">ChequePayments</param>
-        /// <param name="OnEmptyPaymentRegisterId">method</param>
-        /// <param name="IsCash">bool</param>
+        /// <param name="chequePayments">ChequePayments</param>
+        /// <param name="onEmptyPaymentRegisterId">method</param>
+        /// <param name="isCash">bool</param>
         /// <returns>List<Payment></returns>
-        public static List<Payment> GetPaymentsList(this List<ChequePayment> p, Func<string, string> OnEmptyPaymentRegisterId, bool IsCash = false)
+        public static List<Payment> GetPaymentsList(this List<ChequePayment> chequePayments, Func<string, string> onEmptyPaymentRegisterId, bool isCash = false)
         {
             // One Payment per cheque payment, in the same order; an empty list gives an empty
             // list.
-            return p.Select(cp => new Payment
+            return chequePayments.Select(cp => new Payment
             {
-                PaymentGroup = string.IsNullOrEmpty(cp.PaymentRegisterId) ? OnEmptyPaymentRegisterId(cp.Name) : cp.PaymentRegisterId,
+                PaymentGroup = string.IsNullOrEmpty(cp.PaymentRegisterId) ? onEmptyPaymentRegisterId(cp.Name) : cp.PaymentRegisterId,
                 Description = cp.Name,
                 Amount = cp.Sum.ToMoneyString(),
-                IsCash = IsCash
+                IsCash = isCash
             }).ToList();
         }
     }

@@ -54,7 +54,7 @@ namespace Brarovo.Front.Api.MivoZo.Extensions
             subscriptions.Add(DIContainer.Instance);
 
             subscriptions.Add(
-                PluginContext.Notifications.CurrentCultureChanged.Subscribe(xc => ReinitializeCultureSubscribe(xc.Item1, xc.Item2)));
+                PluginContext.Notifications.CurrentCultureChanged.Subscribe(cultures => ReinitializeCultureSubscribe(cultures.Item1, cultures.Item2)));
         }
         
         /// <summary>

@@ -13,17 +13,18 @@ using Brarovo.Front.Api.MivoZo.Extensions;
 using Brarovo.Front.Api.MivoZo.Resources;
 using Brarovo.Front.Api.MivoZo.Services.Cfg;
 using Brarovo.Front.Api.MivoZo.Services.EFRServices;
+using Brarovo.Front.Api.UI;
 
 namespace Brarovo.Front.Api.MivoZo.Services;
 
 internal class SAFTReportService : IHostedService
 {
-    private const string fileDateFormat = "yyyyMMdd";
-    private IEfstaAPIService _APIService;
+    private const string FileDateFormat = "yyyyMMdd";
+    private IEfstaAPIService _apiService;
     private CompositeDisposable _subscriptions = new CompositeDisposable();
-    public SAFTReportService(IEfstaAPIService APIService)
+    public SAFTReportService(IEfstaAPIService apiService)
     {
-        _APIService = APIService;
+        _apiService = apiService;
     }
 
     #region IHostedService
@@ -45,22 +46,22 @@ internal class SAFTReportService : IHostedService
     /// <summary>
     /// Gets SAFT report from EFSTA server
     /// </summary>
-    internal void GetSAFTReport((Brarovo.Front.Api.UI.IViewManager, IReceiptPrinter) param)
+    internal void GetSAFTReport((IViewManager vm, IReceiptPrinter printer) callbackArgs)
     {
         // All dialogs and windows here have to be created on the UI thread.
         Application.Current.Dispatcher.Invoke(() =>
         {
-            DateTime? dateFrom = param.Item1.ShowCalendarPopup(GetDateFromForReport(), "From date");
+            DateTime? dateFrom = callbackArgs.vm.ShowCalendarPopup(GetDateFromForReport(), "From date");
             if (dateFrom is null) return;
             // The till date is limited to on or after the from date, and its default depends on
             // how far back the from date is.
-            DateTime? dateTill = param.Item1.ShowCalendarPopup(GetDateTillForReport(dateFrom.Value), "Till date", dateFrom.Value);
+            DateTime? dateTill = callbackArgs.vm.ShowCalendarPopup(GetDateTillForReport(dateFrom.Value), "Till date", dateFrom.Value);
             if (dateTill is null) return;
             try
             {
                 // The state's RN is passed into the report request.
-                EfrState state = _APIService.GetEfrState(logFullInfo: false);
-                byte[] reportData = _APIService.GetSAFTReport(dateFrom.Value, dateTill.Value, state.RN);
+                EfrState state = _apiService.GetEfrState(logFullInfo: false);
+                byte[] reportData = _apiService.GetSAFTReport(dateFrom.Value, dateTill.Value, state.RN);
                 string taxId = RestaurantInfoManager.CurrentRestaurant.TaxId;
 
                 // A tax id such as two capital letters followed by digits is rewritten with a
@@ -79,13 +80,13 @@ internal class SAFTReportService : IHostedService
                     taxId = match.Groups[1].Value + "-" + match.Groups[2].Value;
                 }
 
-                string reportName = param.Item1.ShowKeyboard(
+                string reportName = callbackArgs.vm.ShowKeyboard(
                                 EfstaResources.EnterSAFTReportName, 
                                 "SAFT-" +
                                 taxId + "-" +
                                 RestaurantInfoManager.CurrentRestaurant.DepartmentCode + "-" +
-                                dateFrom.Value.ToString(fileDateFormat) + "-" +
-                                dateTill.Value.ToString(fileDateFormat));
+                                dateFrom.Value.ToString(FileDateFormat) + "-" +
+                                dateTill.Value.ToString(FileDateFormat));
                 // A null name means the user cancelled, and the report that was already fetched is
                 // then discarded.
                 if (reportName is null) return;
@@ -93,17 +94,17 @@ internal class SAFTReportService : IHostedService
                 /// The WindowsFormsHost also requires the handle.
                 /// The native dialog will result in aggressive app focus swtiching.
                 /// So we create a hidden window before showing the SaveFileDialog.
-                Window wnd = OpenFileDialogWindow();
+                Window window = OpenFileDialogWindow();
                 try
                 {
-                    var sfd = new SaveFileDialog
+                    var saveFileDialog = new SaveFileDialog
                     {
                         Filter = "ZIP-file (*.zip)|*.zip",
                         FileName = reportName
                     };
-                    if (sfd.ShowDialog() == true)
+                    if (saveFileDialog.ShowDialog() == true)
                     {
-                        using (Stream stream = sfd.OpenFile())
+                        using (Stream stream = saveFileDialog.OpenFile())
                         {
                             if (stream != null)
                             {
@@ -116,14 +117,14 @@ internal class SAFTReportService : IHostedService
                 finally
                 {
                     // The hidden window is closed also when the dialog or the file write throws.
-                    wnd.Close();
+                    window.Close();
                 }
             }
             catch (WebException ex)
             {
                 // Network errors are shown to the user, while all other errors are only written to
                 // the log.
-                param.Item1.ShowErrorPopup(ex.Message);
+                callbackArgs.vm.ShowErrorPopup(ex.Message);
             }
             catch (Exception ex)
             {
@@ -139,7 +140,7 @@ internal class SAFTReportService : IHostedService
         /// Since we don't have normal window class message queue (like other plugins): 
         /// we use Application (no need in creation of the Application). We can create only one Window per thread at runtime.
         /// We create the window and set up window properties to avoid WPF restrictions for hidden windows
-        Window wnd = new Window
+        Window window = new Window
         {
             Width = 0.0,
             Height = 0.0,
@@ -149,11 +150,11 @@ internal class SAFTReportService : IHostedService
         };
         // Activating the window, making it topmost and focusing it gives the following dialog a
         // foreground owner.
-        wnd.Activate();
-        wnd.Topmost = true;
-        wnd.Focus();
-        wnd.Show();
-        return wnd;
+        window.Activate();
+        window.Topmost = true;
+        window.Focus();
+        window.Show();
+        return window;
     }
     /// <summary>
     /// Returns local date of the 1st day of previous month

@@ -20,7 +20,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.Buttons
     internal class PrinterActionsButton : IHostedService
     {
         private readonly IEfstaAPIService _efstaApiService;
-        private readonly List<(string title, Action<IViewManager> action)> options;
+        private readonly List<(string title, Action<IViewManager> action)> _options;
         private readonly CompositeDisposable _subscriptions = new CompositeDisposable();
 
         public PrinterActionsButton(IEfstaAPIService efstaApiService)
@@ -28,7 +28,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.Buttons
             _efstaApiService = efstaApiService;
             // The order of this list sets the chooser's indexes, so the titles and actions must
             // stay paired.
-            options = new List<(string title, Action<IViewManager> action)>
+            _options = new List<(string title, Action<IViewManager> action)>
             {
                 // Printer status
                 (EfstaResources.CheckStatusOption, GetPrinterStatus),
@@ -56,20 +56,20 @@ namespace Brarovo.Front.Api.MivoZo.Services.Buttons
             var vm = callbackArgs.vm;
 
             var menuTitle = EfstaResources.PrinterActionsMenuTitle;
-            // The local list shadows the field; it holds only the titles passed to the chooser.
-            var options = new List<string>();
-            options.AddRange(this.options.Select(o => o.title));
+            // Only the titles are passed to the chooser.
+            var titles = new List<string>();
+            titles.AddRange(_options.Select(o => o.title));
 
-            var selected = vm.ShowChooserPopup(menuTitle, options);
+            var selected = vm.ShowChooserPopup(menuTitle, titles);
 
             // -1 means the chooser was closed without a choice.
             if (selected == -1) return;
 
             // An index outside the options list throws instead of running an action.
-            if (selected >= this.options.Count)
+            if (selected >= _options.Count)
                 throw new NotImplementedException();
 
-            this.options[selected].action(callbackArgs.vm);
+            _options[selected].action(vm);
         }
 
         /// <summary>

@@ -13,11 +13,11 @@ namespace Brarovo.Front.Api.MivoZo.Services.CashState
     /// </summary>
     internal class CashStateManager : ICashStateManager
     {
-        private readonly IStorage DbStorage;
+        private readonly IStorage _dbStorage;
 
         public CashStateManager(IStorage dbStorage)
         {
-            DbStorage = dbStorage;
+            _dbStorage = dbStorage;
         }
 
         #region Public methods
@@ -127,7 +127,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.CashState
         internal decimal GetTotalIncomeSum()
         {
             // A missing register state reads as zero income, so the snapshot is never null here.
-            return DbStorage.GetLastCashRegisterState()?.TotalIncome ?? 0;
+            return _dbStorage.GetLastCashRegisterState()?.TotalIncome ?? 0;
         }
 
         #endregion

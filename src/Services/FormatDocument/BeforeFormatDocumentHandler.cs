@@ -75,8 +75,8 @@ namespace Brarovo.Front.Api.MivoZo.Services.FormatDocument
             {
                 if (element.Name.LocalName == "section")
                 {
-                    var xAttribute = element.Attribute("name");
-                    if (xAttribute?.Value == "closed_session_cash_sum")
+                    var nameAttribute = element.Attribute("name");
+                    if (nameAttribute?.Value == "closed_session_cash_sum")
                     {
                         var cashRegisterState = _dbStorage.GetLastCashRegisterState();
 

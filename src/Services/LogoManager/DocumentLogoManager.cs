@@ -29,23 +29,23 @@ namespace Brarovo.Front.Api.MivoZo.Services.LogoManager
             UpdateLogo(ref _footerLogo, settings.FooterLogoPath?.Value, nameof(settings.FooterLogoPath));
         }
 
-        private static void UpdateLogo(ref byte[] element, string path, string nameSettings)
+        private static void UpdateLogo(ref byte[] logo, string path, string settingName)
         {
             // Cleared first, so a blank path, a missing file or a failed read leaves no logo
             // rather than the previous one.
-            element = null;
+            logo = null;
             var safePath = path?.Trim();
             if (string.IsNullOrEmpty(safePath) || !File.Exists(safePath))
                 return;
             try
             {
-                element = File.ReadAllBytes(safePath);
+                logo = File.ReadAllBytes(safePath);
             }
             catch (Exception exception)
             {
                 // A read failure is logged and swallowed, so a bad logo file never stops settings
                 // from being applied.
-                PluginLog.DebugError(PluginContext.Log, nameSettings + " printing error. " + exception.Message, exception);
+                PluginLog.DebugError(PluginContext.Log, settingName + " printing error. " + exception.Message, exception);
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using Brarovo.Front.Api.Data.Device.Tasks;
 using Brarovo.Front.Api.Data.Orders;
 using Brarovo.Front.Api.Data.Payments;
+using Brarovo.Front.Api.Data.Security;
 using Brarovo.Front.Api.MivoZo.DAL.Entities;
 using Brarovo.Front.Api.MivoZo.EfstaProtocol.DTO;
 using Brarovo.Front.Api.MivoZo.Extensions;
@@ -30,7 +31,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
         /// <summary>
         /// A null cashier leaves operator id and name null rather than failing.
         /// </summary>
-        public Transaction CreateCafeSessionOpened(Front.Api.Data.Security.IUser cashier)
+        public Transaction CreateCafeSessionOpened(IUser cashier)
         {
             return new Transaction
             {
@@ -148,7 +149,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
             return result;
         }
 
-        public Transaction PrintCustomDocument(Front.Api.Data.Security.IUser cashier)
+        public Transaction PrintCustomDocument(IUser cashier)
         {
             return new Transaction
             {
@@ -194,17 +195,17 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
         /// </summary>
         private List<Payment> GetPayments(ChequeTask chequeTask, IOrder order)
         {
-            List<Payment> paymentsGroups = new List<Payment>();
+            List<Payment> payments = new List<Payment>();
 
-            paymentsGroups.AddRange(chequeTask.CashPayments.GetPaymentsList(
-                param => "cash",
+            payments.AddRange(chequeTask.CashPayments.GetPaymentsList(
+                paymentName => "cash",
                 true));
-            paymentsGroups.AddRange(chequeTask.CardPayments.GetPaymentsList(
-                param => throw new PaymentActionFailedException(string.Format(EfstaResources.PaymentRegisterIdRequired, param)),
+            payments.AddRange(chequeTask.CardPayments.GetPaymentsList(
+                paymentName => throw new PaymentActionFailedException(string.Format(EfstaResources.PaymentRegisterIdRequired, paymentName)),
                 false));
-            AddChange(chequeTask, paymentsGroups, order);
+            AddChange(chequeTask, payments, order);
 
-            return paymentsGroups;
+            return payments;
         }
 
         /// <summary>
@@ -287,9 +288,9 @@ namespace Brarovo.Front.Api.MivoZo.Services.TransactionFactory
             // Sales sharing a description are merged: amounts, quantities and result sums are
             // added, while price and tax group come from the first entry. Type, unit and item id
             // are not carried over.
-            IEnumerable<IGrouping<string, PositionLine>> result = refundPositions.GroupBy(p => p.Description);
+            IEnumerable<IGrouping<string, PositionLine>> positionsByDescription = refundPositions.GroupBy(p => p.Description);
 
-            transaction.SimpleReceipt.Positions = result.Select(
+            transaction.SimpleReceipt.Positions = positionsByDescription.Select(
                 p => new PositionLine
                 {
                     Description = p.Key,
