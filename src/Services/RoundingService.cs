@@ -63,8 +63,8 @@ internal class RoundingService : IHostedService
             8 or 9 => 10 - lastDigit,
             _ => 0
         };
-        // The result is a delta added to ResultSum, not the new total: -0.40 + 2 = 1.60 turns
-        // 1234.40 into 1236? No: 1234 ends in 4, so this adds +1 and gives 1235.
+        // The result is a delta added to ResultSum, not the new total: 1234 ends in 4 and gets +1,
+        // so 1234.40 gets -0.40 + 1 = 0.60 and becomes 1235.
         return result + rawTips;
     }
 }

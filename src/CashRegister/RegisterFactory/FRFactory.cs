@@ -126,15 +126,13 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister.RegisterFactory
         }
 
         /// <summary>
-        /// Создание настроек фабрики по
-
-        /// умолчанию.
+        /// Создание настроек фабрики по умолчанию.
         /// </summary>
         private CashRegisterSettings CreateDefault()
         {
             // Collects every public static field of FRSettings, so any new public static field
             // there must be a DeviceSetting or the cast throws.
-            var result = new CashRegisterSettings
+            return new CashRegisterSettings
             {
                 FactoryCode = FactoryCode,
                 Description = Description,
@@ -143,7 +141,6 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister.RegisterFactory
                 FiscalRegisterTaxItems = _taxManager.TaxItems.ToList(),
                 FiscalRegisterPaymentTypes = PaymentTypes.ToList()
             };
-            return result;
         }
 
         /// <summary>
