@@ -38,7 +38,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             {
                 if (_storage.ContainsCachedOperations())
                 {
-                    PluginLog.DebugWarn(PluginContext.Log, $"{nameof(CacheService)}. Cached operations list is not empty. Calling {nameof(CheckConnectionAndResendCache)}...");
+                    PluginContext.Log.DebugWarn($"{nameof(CacheService)}. Cached operations list is not empty. Calling {nameof(CheckConnectionAndResendCache)}...");
                     Task.Run(CheckConnectionAndResendCache, cts.Token).RethrowExceptionToMainThread();
                 }
             }
@@ -56,7 +56,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             {
                 if (_storage.ContainsCachedOperations())
                 {
-                    PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(CacheIfNotEmpty)}. Cache {operation.GetType().Name} operation.");
+                    PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(CacheIfNotEmpty)}. Cache {operation.GetType().Name} operation.");
                     _storage.CacheOperation(operation);
                     return true;
                 }
@@ -77,7 +77,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                 {
                     CacheConnectionLost();
                 }
-                PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(CacheAndDelayIfEmpty)}. Cache {operation.GetType().Name} operation.");
+                PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(CacheAndDelayIfEmpty)}. Cache {operation.GetType().Name} operation.");
                 _storage.CacheOperation(operation);
                 if (firstCachedOperation)
                 {
@@ -95,7 +95,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             if (cts.IsCancellationRequested)
                 return;
 
-            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Try to connect to EFR.");
+            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Try to connect to EFR.");
             try
             {
                 _efstaAPIService.GetEfrState(false);
@@ -108,14 +108,14 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                 }
                 catch (Exception e)
                 {
-                    PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Send Audit ({AuditEvent.ConnectionRestored}) failed. {e.GetType().FullName}: {e.Message}");
+                    PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Send Audit ({AuditEvent.ConnectionRestored}) failed. {e.GetType().FullName}: {e.Message}");
                     ScheduleResend();
                     return;
                 }
             }
             catch (Exception e)
             {
-                PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Couldn't connect to EFR. {e.GetType().FullName}: {e.Message}");
+                PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(CheckConnectionAndResendCache)}. Couldn't connect to EFR. {e.GetType().FullName}: {e.Message}");
                 ScheduleResend();
                 return;
             }
@@ -127,7 +127,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
 
         private void ResendCache()
         {
-            PluginLog.StartMethod(PluginContext.Log, string.Empty);
+            PluginContext.Log.StartMethod(string.Empty);
 
             // Held for the whole resend so no caller can append or send directly while the queue
             // drains, which keeps the order intact.
@@ -141,7 +141,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                 }
                 catch (Exception e)
                 {
-                    PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Send Audit ({AuditEvent.SyncStarted}) failed. {e.GetType().FullName}: {e.Message}");
+                    PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(ResendCache)}. Send Audit ({AuditEvent.SyncStarted}) failed. {e.GetType().FullName}: {e.Message}");
                     CacheConnectionLost();
                     ScheduleResend();
                     return;
@@ -159,7 +159,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                     {
                         case CachedOperationType.Audit:
                         {
-                            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Audit} ({cached.Index}).");
+                            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Audit} ({cached.Index}).");
                             var audit = cached.OperationData.TryDeserialize<Audit>(false);
                             try
                             {
@@ -168,19 +168,19 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                             }
                             catch (Exception e)
                             {
-                                PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Audit} ({cached.Index}) failed. {e.GetType().FullName}: {e.Message}");
+                                PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Audit} ({cached.Index}) failed. {e.GetType().FullName}: {e.Message}");
                                 CacheConnectionLost();
                                 ScheduleResend();
                                 return;
                             }
 
                             _storage.RemoveCachedOperation(cached.Index);
-                            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Audit} ({cached.Index}) completed.");
+                            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Audit} ({cached.Index}) completed.");
                             break;
                         }
                         case CachedOperationType.Configuration:
                         {
-                            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Configuration} ({cached.Index}).");
+                            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(ResendCache)}. Trying to resend {CachedOperationType.Configuration} ({cached.Index}).");
                             var configuration = cached.OperationData.TryDeserialize<Configuration>(false);
                             try
                             {
@@ -189,14 +189,14 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                             }
                             catch (Exception e)
                             {
-                                PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Configuration} ({cached.Index}) failed. {e.GetType().FullName}: {e.Message}");
+                                PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Configuration} ({cached.Index}) failed. {e.GetType().FullName}: {e.Message}");
                                 CacheConnectionLost();
                                 ScheduleResend();
                                 return;
                             }
 
                             _storage.RemoveCachedOperation(cached.Index);
-                            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Configuration} ({cached.Index}) completed.");
+                            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(ResendCache)}. Resend {CachedOperationType.Configuration} ({cached.Index}) completed.");
                             break;
                         }
                         default:
@@ -212,9 +212,9 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
                 }
                 catch (Exception e)
                 {
-                    PluginLog.DebugError(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Send Audit ({AuditEvent.SyncEnded}) failed. {e.GetType().FullName}: {e.Message}");
+                    PluginContext.Log.DebugError($"{nameof(CacheService)}.{nameof(ResendCache)}. Send Audit ({AuditEvent.SyncEnded}) failed. {e.GetType().FullName}: {e.Message}");
                     CacheConnectionLost();
-                    PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{nameof(ResendCache)}. Cache Audit ({AuditEvent.SyncEnded}).");
+                    PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{nameof(ResendCache)}. Cache Audit ({AuditEvent.SyncEnded}).");
                     // If SyncEnded fails the queue is already empty, so it is queued after a fresh
                     // ConnectionLost and the retry loop starts again to deliver both.
                     _storage.CacheOperation(syncEnded);
@@ -225,14 +225,14 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
 
         private void CacheConnectionLost([CallerMemberName] string methodName = null)
         {
-            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{methodName}. Cache Audit ({AuditEvent.ConnectionLost}).");
+            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{methodName}. Cache Audit ({AuditEvent.ConnectionLost}).");
             var connectionLost = _auditFactory.CreateAudit(AuditEvent.ConnectionLost);
             _storage.CacheOperation(connectionLost);
         }
 
         private void ScheduleResend([CallerMemberName] string methodName = null)
         {
-            PluginLog.DebugInfo(PluginContext.Log, $"{nameof(CacheService)}.{methodName}. Schedule {nameof(CheckConnectionAndResendCache)}...");
+            PluginContext.Log.DebugInfo($"{nameof(CacheService)}.{methodName}. Schedule {nameof(CheckConnectionAndResendCache)}...");
             // Cancelling the token on Dispose cancels the delay, and OnlyOnRanToCompletion then
             // stops the continuation, which ends the retry loop.
             Task.Delay(checkPeriod, cts.Token)

@@ -43,7 +43,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             }
             catch (Exception e)
             {
-                PluginLog.DebugError(PluginContext.Log, "Couldn't send audit. " + e.GetType().FullName + ": " + e.Message);
+                PluginContext.Log.DebugError("Couldn't send audit. " + e.GetType().FullName + ": " + e.Message);
                 // The first failure starts the queue and schedules a resend; later failures only
                 // append.
                 _cacheService.CacheAndDelayIfEmpty(audit);
@@ -63,7 +63,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             {
                 // Without the service's current configuration none can be built; the caller goes
                 // on, and the next change sends the data again.
-                PluginLog.DebugError(PluginContext.Log, "Couldn't get cfg. " + e.GetType().FullName + ": " + e.Message);
+                PluginContext.Log.DebugError("Couldn't get cfg. " + e.GetType().FullName + ": " + e.Message);
                 return;
             }
             if (_cacheService.CacheIfNotEmpty(configuration))
@@ -76,7 +76,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
             }
             catch (Exception e)
             {
-                PluginLog.DebugError(PluginContext.Log, "Couldn't send cfg. " + e.GetType().FullName + ": " + e.Message);
+                PluginContext.Log.DebugError("Couldn't send cfg. " + e.GetType().FullName + ": " + e.Message);
                 _cacheService.CacheAndDelayIfEmpty(configuration);
             }
         }

@@ -45,7 +45,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.LogoManager
             {
                 // A read failure is logged and swallowed, so a bad logo file never stops settings
                 // from being applied.
-                PluginLog.DebugError(PluginContext.Log, settingName + " printing error. " + exception.Message, exception);
+                PluginContext.Log.DebugError(settingName + " printing error. " + exception.Message, exception);
             }
         }
 
