@@ -58,7 +58,7 @@ namespace Brarovo.Front.Api.MivoZo.CashRegister
             {
                 // Refund wins over prepayments; a non-refund with no prepayment ids is a normal
                 // invoice, and any other count is an advance payment.
-                switch (chequeTask.IsRefund, PrepaymentIds: chequeTask.PrepaymentIds.Count)
+                switch (chequeTask.IsRefund, PrepaymentCount: chequeTask.PrepaymentIds.Count)
                 {
                     case (true, _): doChequeResult = DoRefund(chequeTask, viewManager, operationService); break;
                     case (false, 0): doChequeResult = DoFiscalInvoice(chequeTask, order, operationService); break;

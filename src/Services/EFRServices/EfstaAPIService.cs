@@ -103,7 +103,7 @@ namespace Brarovo.Front.Api.MivoZo.Services.EFRServices
         public EfrState GetEfrState(bool logFullInfo = true)
             => Call<EfrState>(null, GetFullUrl("state"), "GET", nameof(GetEfrState), 2000, logFullInfo);
 
-        public PrinterState GetPrinterState() => Call<PrinterState>(null, GetFullUrl("peri/print/state"), "GET", "GetPrinterState");
+        public PrinterState GetPrinterState() => Call<PrinterState>(null, GetFullUrl("peri/print/state"), "GET", nameof(GetPrinterState));
 
         public void Reprint(string fn = null)
         {
